@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.MemoryMappedFiles;
+using System.Linq;
+using System.Text;
+
+namespace Rendario.Infra.LogReader
+{
+    /// <summary>
+    /// One open log file: its records, read on Open and then from where the last read ended, and
+    /// the filter its messages are judged by. The file is a text buffer that a writer may have
+    /// allocated ahead: everything from the first NUL byte on is not written yet.
+    /// </summary>
+    public class LogFile
+    {
+        public class Profile
+        {
+            public string Name { get; internal set; } = string.Empty;
+        }
+
+        private const string ProfileTag = "#profile ";
+
+        private readonly List<LogMessage> records = new List<LogMessage>();
+        private readonly bool isMemoryMapped;
+        private long readOffset;
+        private LogFilter filter;
+
+        internal LogFile(string fileName, bool memoryMapped, int openOrder)
+        {
+            FileName = fileName;
+            isMemoryMapped = memoryMapped;
+            OpenOrder = openOrder;
+            LogProfile = new Profile();
+        }
+
+        /// <summary>
+        /// Tells files opened earlier from later ones, for messages of the same time.
+        /// </summary>
+        internal int OpenOrder { get; private set; }
+
+        /// <summary>
+        /// Set when the filter changed, so the reader judges every record again.
+        /// </summary>
+        internal bool FilterChanged { get; set; }
+
+        public string FileName { get; private set; }
+        public long FileSize { get; private set; }
+        public DateTime FileDate { get; private set; }
+        public Profile LogProfile { get; private set; }
+
+        public int NumOfMessages { get { lock (records) return records.Count; } }
+
+        public DateTime MinDateTime { get { lock (records) return records.Count == 0 ? DateTime.MinValue : records.Min(r => r.DateTime); } }
+
+        public DateTime MaxDateTime { get { lock (records) return records.Count == 0 ? DateTime.MinValue : records.Max(r => r.DateTime); } }
+
+        public bool HasInfraLoggingMessages { get { lock (records) return records.Any(r => r.IsInfra); } }
+
+        internal List<LogMessage> GetRecords()
+        {
+            lock (records)
+            {
+                return records.ToList();
+            }
+        }
+
+        internal LogFilter Filter { get { lock (records) return filter; } }
+
+        public void SetFilter(LogFilter logFilter)
+        {
+            lock (records)
+            {
+                filter = logFilter;
+                FilterChanged = true;
+            }
+        }
+
+        public Dictionary<MessageType, HashSet<string>> GetOriginatorsUniqueValues()
+        {
+            lock (records)
+            {
+                return records.GroupBy(r => r.MessageType).ToDictionary(g => g.Key, g => new HashSet<string>(g.Select(r => r.Originator)));
+            }
+        }
+
+        public Dictionary<MessageType, HashSet<Tuple<uint, uint>>> GetProcessThreadIDs()
+        {
+            lock (records)
+            {
+                return records.GroupBy(r => r.MessageType).ToDictionary(g => g.Key,
+                    g => new HashSet<Tuple<uint, uint>>(g.Select(r => Tuple.Create(r.ProcessID, r.ThreadID))));
+            }
+        }
+
+        /// <summary>
+        /// Without splitting, one interval from the first to the last message time (none for a
+        /// file without messages); with splitting, the sorted message times are cut wherever two
+        /// neighbours lie more than the granularity apart.
+        /// </summary>
+        public List<Tuple<DateTime, DateTime>> GetMessageTimeIntervals(bool splitFiles, TimeSpan granularity)
+        {
+            var intervals = new List<Tuple<DateTime, DateTime>>();
+            List<DateTime> times;
+            lock (records)
+            {
+                times = records.Select(r => r.DateTime).OrderBy(t => t).ToList();
+            }
+            if (times.Count == 0)
+            {
+                return intervals;
+            }
+            if (!splitFiles)
+            {
+                intervals.Add(Tuple.Create(times[0], times[times.Count - 1]));
+                return intervals;
+            }
+            var start = times[0];
+            for (int i = 1; i < times.Count; i++)
+            {
+                if (times[i] - times[i - 1] > granularity)
+                {
+                    intervals.Add(Tuple.Create(start, times[i - 1]));
+                    start = times[i];
+                }
+            }
+            intervals.Add(Tuple.Create(start, times[times.Count - 1]));
+            return intervals;
+        }
+
+        /// <summary>
+        /// Reads the text written since the last read and returns the records it held. Only
+        /// complete lines are taken, or a last line that already parses, so a line the writer is
+        /// still writing is read again next time.
+        /// </summary>
+        internal List<LogMessage> ReadNew()
+        {
+            var added = new List<LogMessage>();
+            lock (records)
+            {
+                var info = new FileInfo(FileName);
+                info.Refresh();
+                FileSize = info.Length;
+                FileDate = info.LastWriteTime;
+                if (FileSize <= readOffset)
+                {
+                    return added;
+                }
+                var bytes = ReadBytes(readOffset, FileSize - readOffset);
+                int used = Array.IndexOf(bytes, (byte)0);
+                if (used < 0)
+                {
+                    used = bytes.Length;
+                }
+                int start = 0;
+                while (start < used)
+                {
+                    int end = Array.IndexOf(bytes, (byte)'\n', start, used - start);
+                    var line = Encoding.UTF8.GetString(bytes, start, (end < 0 ? used : end) - start);
+                    var message = ParseLine(line);
+                    if (end < 0 && message == null)
+                    {
+                        break;
+                    }
+                    if (message != null)
+                    {
+                        records.Add(message);
+                        added.Add(message);
+                    }
+                    start = end < 0 ? used : end + 1;
+                }
+                readOffset += start;
+            }
+            return added;
+        }
+
+        private LogMessage ParseLine(string line)
+        {
+            if (readOffset == 0 && records.Count == 0 && line.StartsWith(ProfileTag, StringComparison.Ordinal))
+            {
+                LogProfile.Name = line.Substring(ProfileTag.Length).TrimEnd('\r');
+                return null;
+            }
+            return LogMessage.Parse(this, records.Count, line);
+        }
+
+        /// <summary>
+        /// Reads through a memory-mapped view or a plain stream; both share the file with the
+        /// writer.
+        /// </summary>
+        private byte[] ReadBytes(long offset, long count)
+        {
+            var bytes = new byte[count];
+            using (var stream = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            {
+                if (isMemoryMapped)
+                {
+                    using (var map = MemoryMappedFile.CreateFromFile(stream, null, 0, MemoryMappedFileAccess.Read, HandleInheritability.None, true))
+                    using (var view = map.CreateViewStream(offset, count, MemoryMappedFileAccess.Read))
+                    {
+                        view.ReadExactly(bytes, 0, bytes.Length);
+                    }
+                }
+                else
+                {
+                    stream.Seek(offset, SeekOrigin.Begin);
+                    stream.ReadExactly(bytes, 0, bytes.Length);
+                }
+            }
+            return bytes;
+        }
+    }
+}
