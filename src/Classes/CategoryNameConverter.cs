@@ -1,4 +1,3 @@
-using Rendario.Infra.LogViewer.ViewModelBase;
 using System;
 using System.Collections.Generic;
 using System.Linq;

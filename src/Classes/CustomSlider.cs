@@ -129,7 +129,7 @@ namespace Rendario.Infra.LogViewer.Classes
             // A negative window updates only the line, not the shaded area.
             if (window >= 0 && rectangle != null)
             {
-                if (this.Type == SliderEnum.Begin)
+                if (this.Type == SliderEnum.Start)
                 {
                     // The Begin shading runs from the window edge or 0 to the slider. Example:
                     // position 300, window 100 gives left 100 and width 200.

@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using Rendario.Infra.LogReader;
 
 namespace Rendario.Infra.LogViewer.Classes
 {

@@ -3,23 +3,6 @@ using System.Threading;
 
 namespace Rendario.Infra.LogViewer.Classes {
     /// <summary>
-    /// Порожденный класс должен реализовать обновление интерфейса или таблицы грида.
-    /// </summary>
-    public abstract class UiUpdater {
-        public UpdaterThread RefreshThread { get; private set; }
-
-        public UiUpdater() {
-            RefreshThread = new UpdaterThread(this);
-        }
-
-        public DataProvider DataProvider { get; set; }
-        public ILogger Logger { get; set; }
-
-        public abstract void RunRefresh(bool doRefresh, bool forceAutoScroll, bool fileRefreshRequired);
-        public abstract void OnBeginRefreshEvent();
-    }
-
-    /// <summary>
     /// Потоковый класс обновления данных в интерфейсе по событиям обновления, появившимся в автоматическом режиме.
     /// </summary>
     public class UpdaterThread {

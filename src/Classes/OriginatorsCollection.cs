@@ -10,20 +10,6 @@ namespace Rendario.Infra.LogViewer.Classes {
     /// Tri-state checklist of message sources: each entry is checked (true), unchecked (false) or
     /// mixed (null), and the first entry is always the "All" row.
     /// </summary>
-    public interface IReverseItemsState {
-        ICollection BindingSource { get; }
-
-        void Initialize(HashSet<string> originators);
-        void Initialize(IEnumerable<Tuple<IEnumerable<string>, IEnumerable<string>>> originatorsSets);
-
-        HashSet<string> SelectedItems { get; set; }
-
-        HashSet<string> SelectedStateItems { get; }
-        HashSet<string> UnselectedStateItems { get; }
-
-        void RevertState(IList items);
-    }
-
     public class OriginatorsCollection : IReverseItemsState {
         ObservableCollection<OriginatorItem> originatorItems;
 

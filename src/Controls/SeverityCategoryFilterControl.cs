@@ -9,18 +9,11 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Resources;
 using System.IO.IsolatedStorage;
-using Rendario.Common;
-using Rendario.Common.Container;
-using Rendario.Common.ProductLog;
 
-using Rendario.Infra.LogViewer.Windows.Dialogs;
-using Rendario.Infra.LogViewer.Windows;
 using Rendario.Infra.LogViewer.Classes;
-using Rendario.LogReaderAPI;
 
 namespace Rendario.Infra.LogViewer.Controls
 {
-    using DrawingItemHandle = ValueHandle<DrawingItem>;
     /// <summary>
     /// Interaction logic for SeverityCategoryFilterControl.xaml
     /// </summary>
