@@ -141,6 +141,7 @@ namespace Rendario.Infra.LogViewer.Controls
             threadBinding.Source = this.wrapper.ThreadIDs.BindingSource;
 
             this.threadIDsView.SetBinding(ListView.ItemsSourceProperty, threadBinding);
+            this.threadIDsCollectionView = CollectionViewSource.GetDefaultView(this.wrapper.ThreadIDs.BindingSource);
         }
 
         private void ThreadsListViewPreviewKeyDown(object sender, KeyEventArgs e)
@@ -164,8 +165,7 @@ namespace Rendario.Infra.LogViewer.Controls
 
         /// <summary>
         /// Shows in the thread list only threads of the selected processes; with nothing selected,
-        /// or every process selected, all threads are shown. Does nothing while
-        /// threadIDsCollectionView is null.
+        /// or every process selected, all threads are shown.
         /// </summary>
         private void ProcessesViewSelectionChanged(object sender, SelectionChangedEventArgs e)
         {

@@ -39,6 +39,14 @@ namespace Rendario.Infra.LogViewer.Dialogs
         }
 
         /// <summary>
+        /// Copies the originator to the clipboard.
+        /// </summary>
+        private void OriginatorMouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            Clipboard.SetText(message.Originator);
+        }
+
+        /// <summary>
         /// Hides the shown message's category for every severity bit it carries, by writing the
         /// category into the category masks of that file's filter.
         /// </summary>
