@@ -8,9 +8,9 @@ using Rendario.Infra.LogReader;
 namespace Rendario.Infra.LogViewer.Classes
 {
     /// <summary>
-    /// Gives a message row the look its parameter names: Foreground (fatal and error red, warning
-    /// dark orange, else black), FontWeight (bold for fatal), Background (transparent),
-    /// SelectedForeground (white, on the highlight colour), EvenBackground (white) or
+    /// Gives a message row the look its parameter names: Foreground and SelectedForeground (fatal
+    /// and error red, warning dark orange, else black; a selected row only gets a border),
+    /// FontWeight (bold for fatal), Background (transparent), EvenBackground (white) or
     /// OddBackground (light grey).
     /// </summary>
     public class LogMessageBrushConverter : IValueConverter
@@ -21,11 +21,10 @@ namespace Rendario.Infra.LogViewer.Classes
             switch (parameter as string)
             {
                 case "Foreground":
+                case "SelectedForeground":
                     return (severity & 12u) != 0 ? Brushes.Red : (severity & 2u) != 0 ? Brushes.DarkOrange : Brushes.Black;
                 case "FontWeight":
                     return (severity & 8u) != 0 ? FontWeights.Bold : FontWeights.Normal;
-                case "SelectedForeground":
-                    return Brushes.White;
                 case "EvenBackground":
                     return Brushes.White;
                 case "OddBackground":
