@@ -1403,9 +1403,9 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                     scrollViewer = (ScrollViewer)VisualTreeHelper.GetChild(bdr, 0);
                     totalHeight = bdr.ActualHeight;
                 }
-                else if (VisualTreeHelper.GetChild(logFilesView2, 0) is ListBoxChrome)
+                else if (VisualTreeHelper.GetChild(logFilesView2, 0) is Decorator)
                 {
-                    var bdr = (ListBoxChrome)VisualTreeHelper.GetChild(logFilesView2, 0);
+                    var bdr = (Decorator)VisualTreeHelper.GetChild(logFilesView2, 0);
                     scrollViewer = (ScrollViewer)VisualTreeHelper.GetChild(bdr, 0);
                     totalHeight = bdr.ActualHeight;
                 }
@@ -1437,8 +1437,8 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
         {
             logFilesView2.UpdateLayout();
             // Keeps the rows scrolled to the list's offset after selection scrolls the list. This
-            // only applies to ListBoxChrome templates.
-            if (logFilesView2.Template.FindName("Bd", logFilesView2) is ListBoxChrome border)
+            // only applies to templates whose "Bd" is a Decorator (ListBoxChrome or Border).
+            if (logFilesView2.Template.FindName("Bd", logFilesView2) is Decorator border)
             {
                 if (border.Child is ScrollViewer scrollViewer)
                 {
