@@ -28,11 +28,6 @@ namespace Rendario.Infra.LogViewer.Classes
         /// <param name="windowStart">Start of the scroll window</param>
         public void Push(double unitSize, double windowStart)
         {
-            // Capacity is 500; when full, the oldest entry is dropped.
-            if (this.stack.Count == 500)
-            {
-                this.stack.RemoveLast();
-            }
             // IsUsed is raised only when the first entry is added.
             if (stack.Count == 0)
             {
@@ -47,6 +42,11 @@ namespace Rendario.Infra.LogViewer.Classes
                 // is not added.
                 if (Math.Round(stack.First.Value.Item1, 3) != Math.Round(unitSize, 3) || Math.Abs(stack.First.Value.Item2 - windowStart) > 50)
                 {
+                    // Capacity is 500; when full, the oldest entry makes room for the new one.
+                    if (this.stack.Count == 500)
+                    {
+                        this.stack.RemoveLast();
+                    }
                     this.stack.AddFirst(new Tuple<double, double>(unitSize, windowStart));
                 }
             }
