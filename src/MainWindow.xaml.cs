@@ -14,6 +14,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using RefreshEventArgs = Rendario.Infra.LogViewer.Classes.RefreshEventArgs;
 
 namespace Rendario.Infra.LogViewer
 {
