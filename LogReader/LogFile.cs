@@ -24,6 +24,12 @@ namespace Rendario.Infra.LogReader
         private readonly List<LogMessage> records = new List<LogMessage>();
         private readonly bool isMemoryMapped;
         private long readOffset;
+        private DateTime minDateTime;
+        private DateTime maxDateTime;
+        /// <summary>
+        /// The message times in order, kept until records are added.
+        /// </summary>
+        private List<DateTime> sortedTimes = new List<DateTime>();
         private LogFilter filter;
 
         internal LogFile(string fileName, bool memoryMapped, int openOrder)
@@ -51,9 +57,9 @@ namespace Rendario.Infra.LogReader
 
         public int NumOfMessages { get { lock (records) return records.Count; } }
 
-        public DateTime MinDateTime { get { lock (records) return records.Count == 0 ? DateTime.MinValue : records.Min(r => r.DateTime); } }
+        public DateTime MinDateTime { get { lock (records) return minDateTime; } }
 
-        public DateTime MaxDateTime { get { lock (records) return records.Count == 0 ? DateTime.MinValue : records.Max(r => r.DateTime); } }
+        public DateTime MaxDateTime { get { lock (records) return maxDateTime; } }
 
         public bool HasInfraLoggingMessages { get { lock (records) return records.Any(r => r.IsInfra); } }
 
@@ -104,7 +110,12 @@ namespace Rendario.Infra.LogReader
             List<DateTime> times;
             lock (records)
             {
-                times = records.Select(r => r.DateTime).OrderBy(t => t).ToList();
+                if (sortedTimes.Count != records.Count)
+                {
+                    sortedTimes = records.Select(r => r.DateTime).ToList();
+                    sortedTimes.Sort();
+                }
+                times = sortedTimes;
             }
             if (times.Count == 0)
             {
@@ -146,12 +157,8 @@ namespace Rendario.Infra.LogReader
                 {
                     return added;
                 }
-                var bytes = ReadBytes(readOffset, FileSize - readOffset);
-                int used = Array.IndexOf(bytes, (byte)0);
-                if (used < 0)
-                {
-                    used = bytes.Length;
-                }
+                var bytes = ReadUsedBytes(readOffset, FileSize - readOffset);
+                int used = bytes.Length;
                 int start = 0;
                 while (start < used)
                 {
@@ -166,6 +173,8 @@ namespace Rendario.Infra.LogReader
                     {
                         records.Add(message);
                         added.Add(message);
+                        minDateTime = records.Count == 1 || message.DateTime < minDateTime ? message.DateTime : minDateTime;
+                        maxDateTime = records.Count == 1 || message.DateTime > maxDateTime ? message.DateTime : maxDateTime;
                     }
                     start = end < 0 ? used : end + 1;
                 }
@@ -185,29 +194,33 @@ namespace Rendario.Infra.LogReader
         }
 
         /// <summary>
-        /// Reads through a memory-mapped view or a plain stream; both share the file with the
-        /// writer.
+        /// Reads the written part from the offset on, up to the first NUL byte or the end, through
+        /// a memory-mapped view or a plain stream; both share the file with the writer.
         /// </summary>
-        private byte[] ReadBytes(long offset, long count)
+        private byte[] ReadUsedBytes(long offset, long count)
         {
-            var bytes = new byte[count];
+            var used = new MemoryStream();
             using (var stream = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            using (var map = isMemoryMapped ? MemoryMappedFile.CreateFromFile(stream, null, 0, MemoryMappedFileAccess.Read, HandleInheritability.None, true) : null)
+            using (var source = map != null ? map.CreateViewStream(offset, count, MemoryMappedFileAccess.Read) : (Stream)stream)
             {
-                if (isMemoryMapped)
-                {
-                    using (var map = MemoryMappedFile.CreateFromFile(stream, null, 0, MemoryMappedFileAccess.Read, HandleInheritability.None, true))
-                    using (var view = map.CreateViewStream(offset, count, MemoryMappedFileAccess.Read))
-                    {
-                        view.ReadExactly(bytes, 0, bytes.Length);
-                    }
-                }
-                else
+                if (map == null)
                 {
                     stream.Seek(offset, SeekOrigin.Begin);
-                    stream.ReadExactly(bytes, 0, bytes.Length);
+                }
+                var buffer = new byte[65536];
+                int read;
+                while (used.Length < count && (read = source.Read(buffer, 0, (int)Math.Min(buffer.Length, count - used.Length))) > 0)
+                {
+                    int end = Array.IndexOf(buffer, (byte)0, 0, read);
+                    used.Write(buffer, 0, end < 0 ? read : end);
+                    if (end >= 0)
+                    {
+                        break;
+                    }
                 }
             }
-            return bytes;
+            return used.ToArray();
         }
     }
 }

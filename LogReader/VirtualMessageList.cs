@@ -9,7 +9,7 @@ namespace Rendario.Infra.LogReader
     /// <summary>
     /// One row of the message list: the message at a place of the reader's view.
     /// </summary>
-    public class VirtualMessage
+    public class VirtualMessage : INotifyPropertyChanged
     {
         private readonly VirtualMessageList owner;
 
@@ -19,6 +19,8 @@ namespace Rendario.Infra.LogReader
             Index = index;
             Data = data;
         }
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public int Index { get; private set; }
 
@@ -39,6 +41,7 @@ namespace Rendario.Infra.LogReader
             {
                 Data.IsBookmarked = value;
                 owner.UpdateBookmark(Data);
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsBookmarked)));
             }
         }
     }
