@@ -463,8 +463,9 @@ namespace Rendario.Infra.LogViewer.Dialogs
                     {
                         // The old message filter is dropped by keeping only the Left operand. A
                         // nested Binary on the Right is treated as an old message filter only when
-                        // its Left is a MessageTextFilter.
-                        if (innerExpr.Left is MessageTextFilter)
+                        // both its sides are MessageTextFilters, so the text and process/thread
+                        // pair of a new SimpleLogFilter stays.
+                        if (innerExpr.Left is MessageTextFilter && innerExpr.Right is MessageTextFilter)
                         {
                             item.LogFilter.ApplicationMsgFilter = ((BinaryExpression)item.LogFilter.ApplicationMsgFilter).Left;
                         }
