@@ -151,6 +151,29 @@ namespace LogViewer.Tests
         }
 
         [Fact]
+        public void CopiedMessagesAreSortedByTimeWithTheVisibleColumnsInHeaderOrder()
+        {
+            var reader = new LogFileReader();
+            reader.Open(path);
+            var list = new VirtualMessageList(reader);
+            list.SetCount(reader.Refresh(-1, -1).NumOfMessages);
+            var headers = new LogHeaderList();
+            headers.SetDefaultColumnHeader();
+            foreach (var header in headers)
+            {
+                header.IsVisible = header.ColumnType == LogHeaderColumnType.Message || header.ColumnType == LogHeaderColumnType.Severity
+                    || header.ColumnType == LogHeaderColumnType.ProcessID;
+            }
+            headers.Move(headers.IndexOf(headers.First(h => h.ColumnType == LogHeaderColumnType.Message)), 0);
+
+            var text = LogMessagesSaver.GetSelectedListViewItem(new[] { list[2], list[0] }, headers);
+
+            // Message, three hidden columns, Severity, five hidden, ProcessID, ThreadID hidden.
+            Assert.Equal("Disk full\t\t\t\tError\t\t\t\t\t\t10\t\t" + Environment.NewLine
+                + "Net down\t\t\t\tError\t\t\t\t\t\t20\t\t" + Environment.NewLine, text);
+        }
+
+        [Fact]
         public void RefreshRaisesTheEventsWithTheReadersCounts()
         {
             var ui = new Ui();
