@@ -31,6 +31,10 @@ namespace Rendario.Infra.LogReader
         /// </summary>
         private List<DateTime> sortedTimes = new List<DateTime>();
         private LogFilter filter;
+        /// <summary>
+        /// Set when the filter changed, so the reader judges every record again.
+        /// </summary>
+        private bool filterChanged;
 
         internal LogFile(string fileName, bool memoryMapped, int openOrder)
         {
@@ -45,10 +49,6 @@ namespace Rendario.Infra.LogReader
         /// </summary>
         internal int OpenOrder { get; private set; }
 
-        /// <summary>
-        /// Set when the filter changed, so the reader judges every record again.
-        /// </summary>
-        internal bool FilterChanged { get; set; }
 
         public string FileName { get; private set; }
         public long FileSize { get; private set; }
@@ -71,14 +71,25 @@ namespace Rendario.Infra.LogReader
             }
         }
 
-        internal LogFilter Filter { get { lock (records) return filter; } }
+        /// <summary>
+        /// The filter, and whether it changed since the last call.
+        /// </summary>
+        internal LogFilter TakeFilter(out bool changed)
+        {
+            lock (records)
+            {
+                changed = filterChanged;
+                filterChanged = false;
+                return filter;
+            }
+        }
 
         public void SetFilter(LogFilter logFilter)
         {
             lock (records)
             {
                 filter = logFilter;
-                FilterChanged = true;
+                filterChanged = true;
             }
         }
 

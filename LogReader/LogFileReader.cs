@@ -83,7 +83,6 @@ namespace Rendario.Infra.LogReader
                 }
                 file = new LogFile(path, isMemoryMapped, openCount++);
                 file.ReadNew();
-                file.FilterChanged = true;
                 files.Add(file);
                 filesChanged = true;
                 return file;
@@ -145,10 +144,9 @@ namespace Rendario.Infra.LogReader
                 foreach (var file in files)
                 {
                     var added = file.ReadNew();
-                    var filter = file.Filter;
-                    if (file.FilterChanged || !passed.ContainsKey(file))
+                    var filter = file.TakeFilter(out var filterChanged);
+                    if (filterChanged || !passed.ContainsKey(file))
                     {
-                        file.FilterChanged = false;
                         var all = file.GetRecords().Where(m => filter == null || filter.Matches(m)).ToList();
                         changed |= !passed.TryGetValue(file, out var before) || !before.SequenceEqual(all);
                         passed[file] = all;
