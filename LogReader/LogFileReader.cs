@@ -148,7 +148,7 @@ namespace Rendario.Infra.LogReader
                     if (filterChanged || !passed.ContainsKey(file))
                     {
                         var all = file.GetRecords().Where(m => filter == null || filter.Matches(m)).ToList();
-                        changed |= !passed.TryGetValue(file, out var before) || !before.SequenceEqual(all);
+                        changed = true;
                         passed[file] = all;
                         newItemsAdded |= added.Count > 0 && all.Count > 0 && all[all.Count - 1].RecordIndex >= added[0].RecordIndex;
                     }
