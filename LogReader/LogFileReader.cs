@@ -140,6 +140,7 @@ namespace Rendario.Infra.LogReader
             {
                 bool newItemsAdded = false;
                 bool changed = filesChanged;
+                var appended = new List<LogMessage>();
                 filesChanged = false;
                 foreach (var file in files)
                 {
@@ -156,20 +157,41 @@ namespace Rendario.Infra.LogReader
                     {
                         var shown = added.Where(m => filter == null || filter.Matches(m)).ToList();
                         passed[file].AddRange(shown);
+                        appended.AddRange(shown);
                         newItemsAdded |= shown.Count > 0;
                     }
                 }
                 var oldView = view;
-                if (changed || newItemsAdded)
+                if (changed)
                 {
                     var newView = passed.Values.SelectMany(m => m).ToArray();
                     Array.Sort(newView, ViewOrder);
                     view = newView;
                 }
+                else if (appended.Count > 0)
+                {
+                    appended.Sort(ViewOrder);
+                    view = Merge(view, appended);
+                }
                 bool hasChanges = !oldView.SequenceEqual(view);
                 return new RefreshResult(currentIndex, MapIndex(oldView, currentIndex), topIndex, MapIndex(oldView, topIndex),
                     view.Length, newItemsAdded, hasChanges);
             }
+        }
+
+        /// <summary>
+        /// Merges two lists that are each in view order, so appended messages do not make the
+        /// whole view be sorted again.
+        /// </summary>
+        private static LogMessage[] Merge(LogMessage[] sorted, List<LogMessage> added)
+        {
+            var merged = new LogMessage[sorted.Length + added.Count];
+            int i = 0, j = 0;
+            for (int k = 0; k < merged.Length; k++)
+            {
+                merged[k] = j == added.Count || (i < sorted.Length && ViewOrder.Compare(sorted[i], added[j]) <= 0) ? sorted[i++] : added[j++];
+            }
+            return merged;
         }
 
         private int MapIndex(LogMessage[] oldView, int index)
