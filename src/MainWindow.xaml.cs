@@ -454,13 +454,13 @@ namespace Rendario.Infra.LogViewer
             if (dpDate.SelectedDate == null)
                 return;
 
-            // TimeSpan.Parse throws if tbTime does not hold a valid time.
-            var date = dpDate.SelectedDate.Value.Add(TimeSpan.Parse(tbTime.Text));
+            var timeIsValid = TimeSpan.TryParse(tbTime.Text, out TimeSpan pt);
+            var date = dpDate.SelectedDate.Value.Add(pt);
             var offsetBackwardValue = vm.LogViewerSettings.OffsetBackwardValue;
             var offsetBackward = Helpers.ParseDateTimeOffset(offsetBackwardValue.ToString(), vm.LogViewerSettings.OffsetBackward);
             var offsetForwardValue = vm.LogViewerSettings.OffsetForwardValue;
             var offsetForward = Helpers.ParseDateTimeOffset(offsetForwardValue.ToString(), vm.LogViewerSettings.OffsetForward);
-            if ((date > DateTime.MinValue + offsetBackward) && (date < DateTime.MaxValue - offsetForward))
+            if (timeIsValid && (date > DateTime.MinValue + offsetBackward) && (date < DateTime.MaxValue - offsetForward))
             {
                 btTimelineAt.ToolTip = "Sets time filter from " + (date - offsetBackward) + " to " + (date + offsetForward);
             }
@@ -1601,7 +1601,8 @@ namespace Rendario.Infra.LogViewer
         private bool dateChanged = false;
         private void dpDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            tmTimeLine.AtPosition = dpDate.SelectedDate.Value.Add(TimeSpan.Parse(tbTime.Text));
+            if (dpDate.SelectedDate != null && TimeSpan.TryParse(tbTime.Text, out TimeSpan pt))
+                tmTimeLine.AtPosition = dpDate.SelectedDate.Value.Add(pt);
             dateChanged = true;
         }
 
