@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -46,7 +47,14 @@ namespace Rendario.Infra.LogViewer.Dialogs
                 .Where(h => h.BindName != "LogDate" || pattern == "" || MathUtil.ValidateDate(pattern))
                 .Select(h => h.BindName)
                 .ToList();
-            search.Find(pattern, cbIsCaseSensitive.IsChecked.Value, cbUseRegex.IsChecked.Value, direction, columns);
+            try
+            {
+                search.Find(pattern, cbIsCaseSensitive.IsChecked.Value, cbUseRegex.IsChecked.Value, direction, columns);
+            }
+            catch (ArgumentException ex)
+            {
+                search.Logger.ReportError(ex.Message);
+            }
         }
 
         private void CloseClick(object sender, RoutedEventArgs e)
