@@ -173,7 +173,7 @@ namespace Rendario.Infra.LogReader
                     appended.Sort(ViewOrder);
                     view = Merge(view, appended);
                 }
-                bool hasChanges = !oldView.SequenceEqual(view);
+                bool hasChanges = view != oldView && !oldView.SequenceEqual(view);
                 return new RefreshResult(currentIndex, MapIndex(oldView, currentIndex), topIndex, MapIndex(oldView, topIndex),
                     view.Length, newItemsAdded, hasChanges);
             }
