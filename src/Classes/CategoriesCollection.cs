@@ -253,7 +253,7 @@ namespace Rendario.Infra.LogViewer.Classes
                 foreach (CategoryItem entry in categoryItems)
                 {
                     bool? state = null;
-                    const bool MixedState = true;
+                    bool? MixedState = null;
 
                     // The bits are set everywhere, so the box is checked. For ids with several
                     // bits, such as CAT_ALL, every bit must be present.

@@ -31,7 +31,7 @@ namespace Rendario.Infra.LogViewer.Classes
 				// yields null and the name is skipped.
 				uint? key = LogReaderDataProvider.LoggingCategoryNames
 					.Where(a => a.Value.Equals(categoryname))
-					.Select(a => a.Key)
+					.Select(a => (uint?)a.Key)
 					.SingleOrDefault();
 				if (key.HasValue)
 				{

@@ -186,18 +186,18 @@ namespace Rendario.Infra.LogViewer.Classes
                         // directory "logs\" and pattern "app*.log".
                         var pattern = argPattern.Substring(starInd);
                         var dir = argPattern.Substring(0, starInd);
-                        // A pattern with no leading path, such as "*.log", is searched in the
-                        // current directory.
+                        // A pattern with no leading path, such as "*.log" or "app*.log", is
+                        // searched in the current directory.
                         if (string.IsNullOrWhiteSpace(dir))
                             dir = Directory.GetCurrentDirectory();
                         else
                         {
                             var ind = dir.LastIndexOfAny(dirsep);
                             // A dir that already ends with a separator is used as it stands.
-                            if (ind > -1 && ind < dir.Length - 1)
+                            if (ind < dir.Length - 1)
                             {
                                 pattern = dir.Substring(ind + 1) + pattern;
-                                dir = dir.Substring(0, ind + 1);
+                                dir = ind > -1 ? dir.Substring(0, ind + 1) : Directory.GetCurrentDirectory();
                             }
                         }
                         // Pattern matches are not recursive, unlike directory arguments. Any
@@ -420,7 +420,7 @@ namespace Rendario.Infra.LogViewer.Classes
                 }
             }
 
-            //negated - toggle category
+            //negated - remove category
             UInt32 correctCategory;
             Boolean include;
             foreach (UInt32 corSev in correctSeverities)
@@ -433,9 +433,8 @@ namespace Rendario.Infra.LogViewer.Classes
                         correctCategory = CategoriesCollection.GetIDByName(StripInclude(foundCategory));
                         if (!include)
                         {
-                            // XOR toggles the bits, so a negated category is removed when it was
-                            // included, but added when it was not.
-                            toret.Severities[corSev] = toret.Severities[corSev] ^ correctCategory;
+                            // A negated category is removed, whether it was included or not.
+                            toret.Severities[corSev] = toret.Severities[corSev] & ~correctCategory;
                         }
                     }
                     catch (Exception)

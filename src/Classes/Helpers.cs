@@ -237,6 +237,7 @@ namespace Rendario.Infra.LogViewer.Classes
 		{
 			double golden_ratio_conjugate = 0.618033988749895;
 			int oldCount = colors.Count;
+			int repeats = 0;
 
 			// Ensure there is always at least 100 new colors.
 			while (colors.Count < (oldCount + 100))
@@ -252,8 +253,9 @@ namespace Rendario.Infra.LogViewer.Classes
 				System.Windows.Media.Color color = HsvToRgb(hue * 360, 0.9, 0.99);
 
 				// recreated colors are possible,
-				// to guarantee uniqueness, no duplicates are allowed.
-				if (!colors.Contains(color))
+				// to guarantee uniqueness, no duplicates are allowed, until a thousand repeats
+				// show that the fixed saturation and value have no new colour left.
+				if (!colors.Contains(color) || ++repeats > 1000)
 				{
 					colors.Add(color);
 				}
@@ -386,7 +388,7 @@ namespace Rendario.Infra.LogViewer.Classes
 			// Maps the index proportionally onto the scroll range; e.g. height 500, 100 items,
 			// index 10 gives offset 51.
 			double offset = ScrollableHeight / lv.Items.Count * index + 1;
-			var diff = sp.VerticalOffset - offset;
+			var diff = offset - sp.VerticalOffset;
 
 			// Scrolls only when the target lies outside the current viewport.
 			if (diff > sp.ViewportHeight || diff < 0)

@@ -276,8 +276,8 @@ namespace Rendario.Infra.LogViewer.Classes
                 {
                     // Replaces the file object, because the old one was closed by DeactivateFile.
                     // The saved filter is looked up by file name, so it carries over to the new
-                    // object.
-                    vLogFile.LogFile = LogFileReader.Open(vLogFile.LogFile.FileName);
+                    // object. A file that can no longer be opened keeps the old object.
+                    vLogFile.LogFile = LogFileReader.Open(vLogFile.LogFile.FileName) ?? throw new System.IO.FileNotFoundException("The file cannot be opened.", vLogFile.LogFile.FileName);
                     // is current open file deactivated? restore old filter
                     if (deactivated.ContainsKey(vLogFile.LogFile.FileName))
                     {

@@ -102,9 +102,9 @@ namespace Rendario.Infra.LogViewer.Classes
         public static string GetSelectedListViewItem(IEnumerable<VirtualMessage> itemsToSave, LogViewer.Classes.LogHeaderList logHeaders)
         {
             var clipboardContent = new StringBuilder();
-            // Copied lines are sorted by message time, not kept in selection order. The sort reads
-            // item.Data before the null check below, so a null item throws here.
-            foreach (var item in itemsToSave.OrderBy(x => x.Data.DateTime))
+            // Copied lines are sorted by message time, not kept in selection order; null items
+            // sort first and are skipped.
+            foreach (var item in itemsToSave.OrderBy(x => x?.Data.DateTime))
             {
                 if(null == item) continue;
                 LogMessageToString(clipboardContent, item.Data, logHeaders);

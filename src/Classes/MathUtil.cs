@@ -43,9 +43,9 @@ namespace Rendario.Infra.LogViewer.Classes
 		/// <returns>The valid value.</returns>
 		public static int ValidateNumber(string newNum, int minValue, int maxValue)
 		{
-			// Unparsable text gives 0 without clamping, so the result can fall outside the range.
+			// Unparsable text counts as 0, kept inside the range like any other number.
 			if (!int.TryParse(newNum, out int number))
-			{ return 0; }
+			{ return ValidateNumber(0, minValue, maxValue); }
 
 			return ValidateNumber(number, minValue, maxValue);
 		}

@@ -68,6 +68,18 @@ namespace LogViewer.Tests
             Assert.Equal(new[] { nested }, CommandLineManager.ProcessFilesToOpen(new[] { sub }));
             Assert.Equal(new[] { path }, CommandLineManager.ProcessFilesToOpen(new[] { Path.Combine(logs.Folder, "a*.log") }));
             Assert.Equal(new[] { nested, path }, CommandLineManager.ProcessFilesToOpen(new[] { "-files=" + nested + ";" + path }));
+
+            // A pattern with a name prefix and no directory is searched in the current directory.
+            var cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(logs.Folder);
+            try
+            {
+                Assert.Equal(new[] { path }, CommandLineManager.ProcessFilesToOpen(new[] { "a*.log" }).Select(Path.GetFullPath));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
         }
 
         [Fact]
@@ -75,6 +87,8 @@ namespace LogViewer.Tests
         {
             Assert.Equal(4, StartWith().Length);
             Assert.Equal(new[] { "Disk full" }, StartWith("-severity=Error", "-cat=CAT_STARTUP"));
+            // A negated category is removed, also when it was not named before.
+            Assert.Equal(new[] { "Net down" }, StartWith("-severity=Error", "-cat=CAT_COMMUNICATION;-CAT_STARTUP"));
             Assert.Equal(new[] { "Net down", "Net up" }, StartWith("-proc=20"));
             Assert.Equal(new[] { "Disk full", "disk check" }, StartWith("-origin=Disk"));
             Assert.Equal(new[] { "Disk full", "disk check" }, StartWith("-include=DISK"));
@@ -100,6 +114,18 @@ namespace LogViewer.Tests
                 new HashSet<Tuple<uint, uint>>(), new HashSet<Tuple<uint, uint>> { Tuple.Create(10u, 2u) });
             reader.SetFilter(spec);
             Assert.Equal(new[] { "Disk full" }, TestLogs.View(reader));
+        }
+
+        [Fact]
+        public void CategoryBoxIsCheckedMixedOrClearedByTheMasksHoldingIt()
+        {
+            CategoryMasks Masks(uint categories) => new CategoryMasks(new SeverityCategoryFilter(new uint[] { 4 }, uint.MaxValue, categories), new uint[] { 4 }, uint.MaxValue);
+            var boxes = new CategoriesCollection(new[] { new KeyValuePair<uint, string>(uint.MaxValue, "All"),
+                new KeyValuePair<uint, string>(0x80, "Startup"), new KeyValuePair<uint, string>(0x200, "Communication") },
+                new[] { Masks(0x280), Masks(0x200) });
+
+            Assert.Equal(new bool?[] { false, null, true },
+                boxes.BindingSource.Cast<CategoriesCollection.CategoryItem>().Select(item => item.State));
         }
 
         [Fact]
