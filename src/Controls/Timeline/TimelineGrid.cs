@@ -99,33 +99,37 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             {
                 curDate = this.StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute, StartDate.Second, StartDate.Millisecond);
-                // Rounding down makes the first line fall at or before StartDate. The distance is
-                // then zero or negative, and the base method clamps it to 0.
+                // Rounding up makes the first line fall at or after StartDate, so its distance is
+                // zero or positive and matches its date.
+                startDate = startDate.AddMilliseconds((startDate == StartDate) ? 0 : 1);
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromMilliseconds(1), miliSecond, SecondsLineBrush);
             }
             else if (sec10 >= MinimumUnitWidth)
             {
                 curDate = this.StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute, StartDate.Second, (StartDate.Millisecond / 10) * 10);
+                startDate = startDate.AddMilliseconds((startDate == StartDate) ? 0 : 10);
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromMilliseconds(10), sec10, SecondsLineBrush);
             }
             else if (sec100 >= MinimumUnitWidth)
             {
                 curDate = this.StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute, StartDate.Second, (StartDate.Millisecond / 100) * 100);
+                startDate = startDate.AddMilliseconds((startDate == StartDate) ? 0 : 100);
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromMilliseconds(100), sec100, SecondsLineBrush);
             }
             else if (lineEverySecond >= MinimumUnitWidth)
             {
                 curDate = this.StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute, StartDate.Second);
+                startDate = startDate.AddSeconds((startDate == StartDate) ? 0 : 1);
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromSeconds(1), lineEverySecond, SecondsLineBrush);
             }
             else if (lineEvery30s >= MinimumUnitWidth)
             {
                 curDate = this.StartDate;
                 DateTime startDate;
-                if (curDate.Minute <= 30)
+                if (curDate.Second < 30)
                     startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, curDate.Minute, 30);
                 else
                     startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, curDate.Minute, 0).AddMinutes(1);
@@ -135,18 +139,18 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             {
                 curDate = this.StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, curDate.Minute, 0);
-                startDate = startDate.AddMinutes((StartDate.Second == 0) ? 0 : 1);
+                startDate = startDate.AddMinutes((startDate == StartDate) ? 0 : 1);
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromMinutes(1), lineEveryMinute, MinuteLineBrush);
             }
             else if (lineEvery15Min >= MinimumUnitWidth)
             {
                 curDate = this.StartDate;
                 DateTime startDate;
-                if (curDate.Minute > 45)
+                if (curDate.Minute >= 45)
                     startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, curDate.Hour, 0, 0).AddHours(1);
-                else if (curDate.Minute > 30)
+                else if (curDate.Minute >= 30)
                     startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, curDate.Hour, 45, 0);
-                else if (curDate.Minute > 15)
+                else if (curDate.Minute >= 15)
                     startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, curDate.Hour, 30, 0);
                 else
                     startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, curDate.Hour, 15, 0);
@@ -156,7 +160,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             {
                 curDate = this.StartDate;
                 DateTime startDate;
-                if (curDate.Minute <= 30)
+                if (curDate.Minute < 30)
                     startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, curDate.Hour, 30, 0);
                 else
                     startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, curDate.Hour, 0, 0).AddHours(1);
@@ -166,14 +170,14 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             {
                 curDate = this.StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, curDate.Hour, 0, 0);
-                startDate = startDate.AddHours((StartDate.Minute == 0) ? 0 : 1);
+                startDate = startDate.AddHours((startDate == StartDate) ? 0 : 1);
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromHours(1), lineEveryHour, HourLineBrush);
             }
             else if (lineEvery12Hours >= MinimumUnitWidth)
             {
                 curDate = StartDate;
                 DateTime startDate;
-                if (curDate.Hour <= 12)
+                if (curDate.Hour < 12)
                     startDate = new DateTime(curDate.Year, StartDate.Month, curDate.Day, 12, 0, 0);
                 else
                     startDate = new DateTime(curDate.Year, StartDate.Month, curDate.Day, 0, 0, 0).AddDays(1);
@@ -185,30 +189,30 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             {
                 curDate = StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, 0, 0, 0);
-                startDate = startDate.AddDays((StartDate.Minute == 0) ? 0 : 1);
+                startDate = startDate.AddDays((startDate == StartDate) ? 0 : 1);
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromDays(1), lineEveryDay, HourLineBrush, 0, true);
             }
             else if (lineEveryWeek >= MinimumUnitWidth)
             {
                 curDate = this.StartDate;
                 DateTime startDate;
-                if (curDate.Day <= 7)
+                if (curDate.Day < 7)
                     startDate = new DateTime(curDate.Year, StartDate.Month, 7, 0, 0, 0);
-                else if (curDate.Day <= 14)
+                else if (curDate.Day < 14)
                     startDate = new DateTime(curDate.Year, StartDate.Month, 14, 0, 0, 0);
-                else if (curDate.Day <= 21)
+                else if (curDate.Day < 21)
                     startDate = new DateTime(curDate.Year, StartDate.Month, 21, 0, 0, 0);
-                else if (curDate.Day <= 28)
+                else if (curDate.Day < 28)
                     startDate = new DateTime(curDate.Year, StartDate.Month, 28, 0, 0, 0);
                 else
-                    startDate = new DateTime(curDate.Year, StartDate.Month, 1, 0, 0, 0);
+                    startDate = new DateTime(curDate.Year, StartDate.Month, 1, 0, 0, 0).AddMonths(1);
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromDays(7), lineEveryWeek, DayLineBrush, 1, true);
             }
             else if (lineEveryMonth >= MinimumUnitWidth)
             {
                 curDate = this.StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, 1, 0, 0, 0);
-                startDate = startDate.AddMonths((StartDate.Minute == 0) ? 0 : 1);
+                startDate = startDate.AddMonths((startDate == StartDate) ? 0 : 1);
                 // A "month" is a fixed 30 days, not a calendar month, so the lines drift from the
                 // 1st over time.
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromDays(30), lineEveryMonth, HourLineBrush, 12, true);
@@ -251,8 +255,9 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             curLine = 1;
             // After the first draw, only one newly exposed side is handled per call, the left one
             // first. If the window is still inside the drawn range, it returns false and nothing
-            // is added.
-            if (DrawnOnce)
+            // is added. A window that jumped clear of the drawn range starts a new one, as the gap
+            // between them is not drawn.
+            if (DrawnOnce && WindowEnd >= drawnFrom && WindowStart <= drawnTo)
             {
                 if (WindowStart < drawnFrom)
                 {
@@ -281,11 +286,11 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             k = 0;
             if (curX < 0)
                 curX = 0;
-            // Jumps forward whole steps to the first line past minX. Example: minX 250, curX 0,
-            // unitSize 100 gives k 3, so curX becomes 300 and curLine 4.
+            // Jumps forward whole steps to the first line at or past minX. Example: minX 250, curX
+            // 0, unitSize 100 gives k 3, so curX becomes 300 and curLine 4.
             if (curX < minX || WindowStart > drawnTo || WindowEnd < drawnFrom)
             {
-                k = (int)((minX - curX) / unitSize) + 1;
+                k = (int)Math.Ceiling((minX - curX) / unitSize);
                 curX += k * unitSize;
                 // The date moves by the same k steps so it still matches curX.
                 curDate = curDate + TimeSpan.FromMilliseconds(timeStep.TotalMilliseconds * k);
@@ -325,6 +330,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             // Only the control named as the time axis draws anything. Any other sender gets false.
             if (sender.Name == TimeLine.TimeAxis)
             {
+                var first = !DrawnOnce;
                 if (base.DrawIncrementLines(grid, firstLineDate, firstLineDistance, timeStep, unitSize, brush, majorEvery, d))
                 {
                     var textBlock = new TextBlock();
@@ -349,13 +355,14 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                     int textOpacity = textMargin;
                     int iterator = 0;
 
-                    // On a later pass, delays the first label by a count derived from the skipped
-                    // lines. Example: k 5 and textMargin 3 give iterator 2, so the first two lines
-                    // get no label.
-                    if (k > 0) iterator = textMargin - (k % (textMargin + 1));
+                    // On a later pass, delays the first label so that labels fall every
+                    // textMargin + 1 lines counted from the first line, as in the first pass.
+                    // Example: k 5 and textMargin 3 give iterator 3, so line 8 gets the first label.
+                    if (k > 0) iterator = (textMargin + 1 - k % (textMargin + 1)) % (textMargin + 1);
 
-                    // A pass wider than 4000 px draws no lines and no delimiter.
-                    if (maxX - curX > 4000) return false;
+                    // A later pass wider than 4000 px draws no lines and no delimiter, and the next
+                    // pass starts over.
+                    if (!first && maxX - curX > 4000) { DrawnOnce = false; return false; }
 
                     while (curX < maxX)
                     {
@@ -494,12 +501,12 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
 
         public override bool DrawIncrementLines(Canvas grid, DateTime firstLineDate, double firstLineDistance, TimeSpan timeStep, double unitSize, Brush brush, int majorEvery = 0, bool d = false)
         {
-
+            var first = !DrawnOnce;
             if (base.DrawIncrementLines(grid, firstLineDate, firstLineDistance, timeStep, unitSize, brush, majorEvery, d))
             {
-                // As on the time axis, a pass wider than 4000 px draws nothing. True is returned
-                // either way.
-                if (maxX - curX > 4000) return false;
+                // As on the time axis, a later pass wider than 4000 px draws nothing, and the next
+                // pass starts over.
+                if (!first && maxX - curX > 4000) { DrawnOnce = false; return false; }
 
                 while (curX < maxX)
                 {
