@@ -540,11 +540,12 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             if (sourceFiles.Count > 0)
             {
                 var defaultTimeFilter = DefaultTimeFilter;
-                // When every shown file is new, the grid, slider canvas and frame are created
-                // afresh and the old slider objects are dropped, so they are rebuilt on the new
-                // canvas.
+                // When every shown file is new, the old grid and slider canvases are removed, the
+                // grid, slider canvas and frame are created afresh and the old slider objects are
+                // dropped, so they are rebuilt on the new canvas.
                 if (added.Count == sourceFiles.Count)
                 {
+                    timeLines.Children.Clear();
                     InitializeCanvas();
                 }
                 // The old left edge and window start are captured before ComputeTimeWindow
@@ -1005,8 +1006,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                 timelineHorizontalScroll.UpdateLayout();
                 e.Handled = true;
             }
-
-            if (Cursor == Helpers.CursorGrabbed)
+            else if (Cursor == Helpers.CursorGrabbed)
             {
                 var position = Mouse.GetPosition(timeLines);
                 var wY = position.X;
@@ -1172,7 +1172,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                 ctrl = false;
                 // The zoom rectangle is hidden, and the cursor is reset as if the mouse had just
                 // entered.
-                zoomer.SetVisible(false);
+                zoomer?.SetVisible(false);
                 TimeLine_MouseEnter(null, null);
                 OnResumeAutoRefresh();
             }
@@ -2288,8 +2288,8 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                 }
                 // Clearing the grid canvas removes the old grid lines. The frame is added back so
                 // hover highlighting keeps working.
-                canvasGrid.Children.Clear();
-                canvasGrid.Children.Add(frame);
+                canvasGrid?.Children.Clear();
+                canvasGrid?.Children.Add(frame);
                 if (timelineInitialized && canvasGrid.ActualWidth <= timelineVisibleWidth)
                 {
                     grid.DrawTimeLineGrid(canvasGrid, Math.Max(DesiredSize.Height, timeLines.ActualHeight));
