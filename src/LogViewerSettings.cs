@@ -27,12 +27,13 @@ namespace Rendario.Infra.LogViewer
         }
         /// <summary>
         /// Saving is hooked to the instance's own event, so every property setter writes the file.
-        /// The XmlSerializer also calls setters while reading, which means deserializing an
-        /// instance can trigger saves.
+        /// The XmlSerializer also calls setters while reading; ReadSettings sets reading meanwhile,
+        /// so deserializing an instance saves nothing.
         /// </summary>
         public LogViewerSettings() { PropertyChanged += this.AppConfiguration_PropertyChanged; }
 
-        private void AppConfiguration_PropertyChanged(object sender, PropertyChangedEventArgs e) { Save(); }
+        [ThreadStatic] private static bool reading;
+        private void AppConfiguration_PropertyChanged(object sender, PropertyChangedEventArgs e) { if (!reading) Save(); }
         protected void OnPropertyChanged(PropertyChangedEventArgs e) { PropertyChanged?.Invoke(this, e); }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -150,18 +151,24 @@ namespace Rendario.Infra.LogViewer
             }
             // Waits indefinitely, so one writer blocking here blocks every other viewer's save. If
             // a process dies while holding the mutex, the next WaitOne throws
-            // AbandonedMutexException.
-            settingsSaveMutex.WaitOne();
-            XmlSerializer ser = new XmlSerializer(typeof(T));
-            // FileMode.Create truncates the file before writing. A reader that opens it partway
-            // through can see an incomplete document, which is why writers take the mutex.
-            using (FileStream fs = new FileStream(_appSettingsPath, FileMode.Create, FileAccess.ReadWrite))
+            // AbandonedMutexException, and this thread owns the mutex all the same.
+            try { settingsSaveMutex.WaitOne(); } catch (AbandonedMutexException) { }
+            try
             {
-                ser.Serialize(fs, obj);
+                XmlSerializer ser = new XmlSerializer(typeof(T));
+                // FileMode.Create truncates the file before writing. A reader that opens it partway
+                // through can see an incomplete document, which is why writers and ReadSettings take
+                // the mutex.
+                using (FileStream fs = new FileStream(_appSettingsPath, FileMode.Create, FileAccess.ReadWrite))
+                {
+                    ser.Serialize(fs, obj);
+                }
             }
-            // Not in a finally block, so an exception thrown during serialization leaves the mutex
-            // owned by this thread.
-            settingsSaveMutex.ReleaseMutex();
+            finally
+            {
+                // Released even when serialization throws, so other viewers' saves do not block.
+                settingsSaveMutex.ReleaseMutex();
+            }
         }
         
 
@@ -190,10 +197,13 @@ namespace Rendario.Infra.LogViewer
                 // A null resolver stops the document from fetching external DTDs or entities while
                 // it loads.
                 _XMLDoc.XmlResolver = null;
-                _XMLDoc.Load(_appSettingsPath);
+                // The mutex keeps a viewer that is saving from truncating the file while it loads.
+                try { settingsSaveMutex.WaitOne(); } catch (AbandonedMutexException) { }
+                try { _XMLDoc.Load(_appSettingsPath); } finally { settingsSaveMutex.ReleaseMutex(); }
                 // The file is parsed twice, once into the DOM and again by the serializer from
                 // InnerXml.
-                rst = DeserializeFromXml<LogViewerSettings>(_XMLDoc.InnerXml);
+                reading = true;
+                try { rst = DeserializeFromXml<LogViewerSettings>(_XMLDoc.InnerXml); } finally { reading = false; }
             }
 
             return rst;
