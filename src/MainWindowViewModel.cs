@@ -267,7 +267,7 @@ namespace Rendario.Infra.LogViewer
                 {
                     // Empty filter spec OR log file has a DateTime filter - replace with our DateTime filter (below)
                 }
-                else if (((BinaryExpression)filter.ApplicationMsgFilter).Left is DateTimeFilter)
+                else if (filter.ApplicationMsgFilter is BinaryExpression && ((BinaryExpression)filter.ApplicationMsgFilter).Left is DateTimeFilter)
                 {
                     ((BinaryExpression)filter.ApplicationMsgFilter).Left = dtFilter;
                     ((BinaryExpression)filter.InfrastructureMsgFilter).Left = dtFilter;

@@ -168,6 +168,11 @@ namespace LogViewer.Tests
                 vm.DeleteFilters(At("10:00:00"), At("10:00:01"));
                 Assert.Equal(new[] { "Disk full", "disk check" }, TestLogs.View(manager.LogFileReader));
                 Assert.IsType<DateTimeFilter>(manager.FilterSpec[file].ApplicationMsgFilter);
+
+                // A filter of one plain condition is kept under the time filter as well.
+                manager.FilterSpec[file] = new LogFilter { ApplicationMsgFilter = new MessageTextFilter("net") };
+                vm.SetTimefilter(At("10:00:00"), At("10:00:02"));
+                Assert.Equal(new[] { "Net down" }, TestLogs.View(manager.LogFileReader));
             }
             finally
             {
