@@ -454,6 +454,12 @@ namespace Rendario.Infra.LogViewer.Dialogs
                 //apply texr filter
                 if (updMessageFilter)
                 {
+                    // A time filter from the timeline sits on the Left with the rest on its Right:
+                    // the message filter is replaced within the rest, and the time filter put back
+                    // on top below.
+                    BinaryExpression timeExpr = ((BinaryExpression)item.LogFilter.ApplicationMsgFilter).Left is DateTimeFilter ? (BinaryExpression)item.LogFilter.ApplicationMsgFilter : null;
+                    if (timeExpr != null)
+                        item.LogFilter.ApplicationMsgFilter = timeExpr.Right;
                     //remove existing 
                     BinaryExpression innerExpr =  ((BinaryExpression)item.LogFilter.ApplicationMsgFilter).Right as Rendario.Infra.LogReader.BinaryExpression;
                     // Only one of innerExpr and mtfR can be non-null, because both are casts of
@@ -525,14 +531,19 @@ namespace Rendario.Infra.LogViewer.Dialogs
                         item.LogFilter.ApplicationMsgFilter = new BinaryExpression(item.LogFilter.ApplicationMsgFilter, BinaryOperator.And, excludeMTF, FilterType.Include);
 
                     }
-
-                    //apply Originator filter
-                    item.UpdateOriginatorsFilters(originatorIncludeCollectoion, originatorExcludeCollectoion);
-
-                    item.UpdateSeverityCategoryFilter();
-
-                    item.UpdateProcessThreadsFilter(processIdIncludeCollectoion, processIdExcludeCollectoion, threadIdIncludeCollectoion, threadIdExcludeCollectoion);
+                    if (timeExpr != null)
+                    {
+                        timeExpr.Right = item.LogFilter.ApplicationMsgFilter;
+                        item.LogFilter.ApplicationMsgFilter = timeExpr;
+                    }
                 }
+
+                //apply Originator filter
+                item.UpdateOriginatorsFilters(originatorIncludeCollectoion, originatorExcludeCollectoion);
+
+                item.UpdateSeverityCategoryFilter();
+
+                item.UpdateProcessThreadsFilter(processIdIncludeCollectoion, processIdExcludeCollectoion, threadIdIncludeCollectoion, threadIdExcludeCollectoion);
             }
             // Setting DialogResult closes the dialog and returns true to the ShowDialog caller.
             this.DialogResult = true;
