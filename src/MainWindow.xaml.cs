@@ -181,7 +181,7 @@ namespace Rendario.Infra.LogViewer
                 }
                 catch (InvalidOperationException exception)
                 {
-                    string.Format("UIUpdater thrown exception in Update: {0} StackTrace: {1}", exception.Message, exception.StackTrace);
+                    vm.Logger.ReportError("UIUpdater thrown exception in Update: {0} StackTrace: {1}", exception.Message, exception.StackTrace);
                 }
             }));
 
@@ -351,7 +351,7 @@ namespace Rendario.Infra.LogViewer
             int topIndex = Convert.ToInt32(virtualPanel.VerticalOffset);
             int viewportHeight = Convert.ToInt32(virtualPanel.ViewportHeight);
 
-            bool withinScreen = !(topIndex < selectedIndex || selectedIndex > (topIndex + viewportHeight));
+            bool withinScreen = !(selectedIndex < topIndex || selectedIndex > (topIndex + viewportHeight));
 
             if (item != null && withinScreen)
             {
@@ -1442,7 +1442,7 @@ namespace Rendario.Infra.LogViewer
                 // is taken.
                 if (currentSlider < currentMessage.Data.DateTime)
                 {
-                    if ((currentSlider - manager.MessageList[index - 1].Data.DateTime) < (currentMessage.Data.DateTime - currentSlider))
+                    if (index > 0 && (currentSlider - manager.MessageList[index - 1].Data.DateTime) < (currentMessage.Data.DateTime - currentSlider))
                     {
                         currentMessage = manager.MessageList[index - 1];
                     }
