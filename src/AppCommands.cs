@@ -137,9 +137,7 @@ namespace Rendario.Infra.LogViewer
 
         private static void CreateFindPrevBookmarkCmd()
         {
-            // Display text is "F2" although the gesture requires Shift, so menus show the same
-            // text as the next-bookmark command.
-            KeyGesture kgAddCmd = new KeyGesture(Key.F2, ModifierKeys.Shift, "F2");
+            KeyGesture kgAddCmd = new KeyGesture(Key.F2, ModifierKeys.Shift, "Shift+F2");
             findPrevBookmarkCmd = new RoutedCommand("FindPrevBookmark", typeof(AppCommands));
             findPrevBookmarkCmd.InputGestures.Add(kgAddCmd);
         }

@@ -18,7 +18,7 @@ namespace Rendario.Infra.LogViewer.Dialogs
             Microsoft.Win32.SaveFileDialog saveFileDlg = new Microsoft.Win32.SaveFileDialog();
 
             // Set filter for file extension and default file extension 
-            saveFileDlg.DefaultExt = ".text";
+            saveFileDlg.DefaultExt = ".txt";
             saveFileDlg.Filter = "Log Files (.txt)|*.txt";
 
             // Display SaveFileDialog by calling ShowDialog method 

@@ -75,9 +75,9 @@ namespace Rendario.Infra.LogViewer.Dialogs
             foreach (uint id in severities)
             {
                 // A severity ID counts when all its bits are set in the message severity; IDs
-                // whose mask already equals the category are skipped, so unchanged masks are not
+                // whose mask already lacks the category are skipped, so unchanged masks are not
                 // saved.
-                if ((id & msgSeverity) == id && masks.GetMask(id) != msgCategory)
+                if ((id & msgSeverity) == id && (masks.GetMask(id) & msgCategory) != 0)
                 {
                     modified = true;
                     masks.AdjustMask(id, msgCategory, false);
