@@ -58,9 +58,20 @@ namespace Rendario.Infra.LogViewer.Classes
             get { return hasInfraLoggingMessages; }
         }
 
+        /// <summary>
+        /// The message part that the filter dialog and the command line put on the Right of the
+        /// application expression, below a time filter if there is one; its include side when it
+        /// is an include and exclude pair. A new filter has only the shared empty one.
+        /// </summary>
         public MessageTextFilter MessageFilter
         {
-            get { return logFilter.MessageFilter; }
+            get
+            {
+                var expr = logFilter.ApplicationMsgFilter as BinaryExpression;
+                if (expr?.Left is DateTimeFilter) expr = expr.Right as BinaryExpression;
+                var part = expr?.Right is BinaryExpression pair ? pair.Left : expr?.Right;
+                return part as MessageTextFilter ?? logFilter.MessageFilter;
+            }
         }
 
         /// <summary>

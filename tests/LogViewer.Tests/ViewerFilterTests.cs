@@ -117,6 +117,21 @@ namespace LogViewer.Tests
         }
 
         [Fact]
+        public void FilterDialogModelReadsEachFilesOwnMessageFilter()
+        {
+            var file = new LogFileReader().Open(path);
+            var filter = (SimpleLogFilter)CommandLineManager.InitStartingFilter(new[] { "-include=Net" })
+                .CreateFilter(file.GetOriginatorsUniqueValues(), file.GetProcessThreadIDs());
+            Assert.Equal("", new SimpleFileFilter(file, new SimpleLogFilter()).MessageFilter.Pattern);
+            Assert.Equal("Net", new SimpleFileFilter(file, filter).MessageFilter.Pattern);
+
+            // As the timeline's time filter wraps it.
+            filter.ApplicationMsgFilter = new BinaryExpression(new DateTimeFilter(DateTime.MinValue, DateTime.MaxValue, FilterType.Content),
+                BinaryOperator.And, filter.ApplicationMsgFilter, FilterType.Content);
+            Assert.Equal("Net", new SimpleFileFilter(file, filter).MessageFilter.Pattern);
+        }
+
+        [Fact]
         public void CategoryBoxIsCheckedMixedOrClearedByTheMasksHoldingIt()
         {
             CategoryMasks Masks(uint categories) => new CategoryMasks(new SeverityCategoryFilter(new uint[] { 4 }, uint.MaxValue, categories), new uint[] { 4 }, uint.MaxValue);
