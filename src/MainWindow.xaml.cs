@@ -297,14 +297,14 @@ namespace Rendario.Infra.LogViewer
             else if (e.HasChanges)
             {
                 int topIndex = Convert.ToInt32(virtualPanel.VerticalOffset);
-                bool topIndexChanged = e.OldTopIndex == topIndex;
+                bool topIndexUnchanged = e.OldTopIndex == topIndex;
 
                 if (e.NewCurrentIndex >= 0 && e.CurrentIndexChanged)
                 {
                     messagesCollectionView.MoveCurrentToPosition(e.NewCurrentIndex);
                 }
 
-                if (topIndexChanged && e.NewTopIndex >= 0 && e.TopIndexChanged)
+                if (topIndexUnchanged && e.NewTopIndex >= 0 && e.TopIndexChanged)
                 {
                     virtualPanel.SetVerticalOffset(e.NewTopIndex);
                 }
@@ -2398,7 +2398,7 @@ namespace Rendario.Infra.LogViewer
                 ToolTip = "Reset default order and width of columns",
                 IsCheckable = false
             };
-            resetColumn.Click += (param0, param1) =>
+            resetColumn.Click += (sender, e) =>
             {
                 logHeaders.SetDefaultColumnHeader();
                 SetListViewHeader();

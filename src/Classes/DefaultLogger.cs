@@ -49,8 +49,8 @@ namespace Rendario.Infra.LogViewer.Classes
         public Boolean AskYesNo(String header, String message)
         {
             // A missing or non-bool result counts as Yes.
-            var msg = dispatcher.Invoke(askYesNoAction, DispatcherPriority.Normal, header, message) as bool?;
-            return (!msg.HasValue || msg.Value);
+            var answer = dispatcher.Invoke(askYesNoAction, DispatcherPriority.Normal, header, message) as bool?;
+            return (!answer.HasValue || answer.Value);
         }
 
         private void OnReportError(string msg)

@@ -1700,13 +1700,13 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             // Slider pixel positions are rounded (WindowStart and WindowEnd round to whole
             // pixels). Differences under 500 ms are treated as rounding, so releasing a slider
             // does not rewrite an unchanged time or raise a spurious filter change.
-            const int heightThreshold = 500;
+            const int roundingToleranceMs = 500;
             if (slider == SliderEnum.Start)
             {
                 TimeSpan timeOffset = ConvertDistanceToTime(sliderStart.GetLeftPosition());
                 DateTime date = new DateTime(timeOffset.Ticks + StartDate.Ticks);
                 double ms = (SliderStart - date).TotalMilliseconds;
-                if (ms > heightThreshold || ms < -heightThreshold)
+                if (ms > roundingToleranceMs || ms < -roundingToleranceMs)
                 {
                     SliderStart = date;
                 }
@@ -1716,7 +1716,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                 TimeSpan timeOffset = ConvertDistanceToTime(sliderEnd.GetLeftPosition());
                 DateTime date = new DateTime(timeOffset.Ticks + StartDate.Ticks);
                 double ms = (SliderEnd - date).TotalMilliseconds;
-                if (ms > heightThreshold || ms < -heightThreshold)
+                if (ms > roundingToleranceMs || ms < -roundingToleranceMs)
                 {
                     SliderEnd = date;
                 }
@@ -1726,7 +1726,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                 TimeSpan timeOffset = ConvertDistanceToTime(sliderCurrent.GetLeftPosition());
                 DateTime date = new DateTime(timeOffset.Ticks + StartDate.Ticks);
                 double ms = (SliderCurrent - date).TotalMilliseconds;
-                if (ms > heightThreshold || ms < -heightThreshold)
+                if (ms > roundingToleranceMs || ms < -roundingToleranceMs)
                 {
                     SliderCurrent = date;
                 }
@@ -1739,16 +1739,16 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             // slider where it was.
             if (position > 0)
             {
-                string ticks;
+                string timeText;
                 try
                 {
-                    ticks = (StartDate + ConvertDistanceToTime(position)).ToString("yyyy-M-d HH:mm:ss");
+                    timeText = (StartDate + ConvertDistanceToTime(position)).ToString("yyyy-M-d HH:mm:ss");
                 }
                 catch(ArgumentOutOfRangeException)
                 {
                     // A time past DateTime.MaxValue, such as an open end, is shown as the maximum
                     // date instead of throwing.
-                    ticks = DateTime.MaxValue.ToString("yyyy-M-d HH:mm:ss");
+                    timeText = DateTime.MaxValue.ToString("yyyy-M-d HH:mm:ss");
                 }
                 if (slider == SliderEnum.Start && sliderStart != null)
                 {
@@ -1761,7 +1761,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                         sliderStart.GetSlider().Y1 = mainGrid.ActualHeight - LineHeight * (timeLines.Children.Count - 2);
                     }
                     sliderStart.SetLeftPosition(position, WindowStart);
-                    sliderStart.SetTooltip(ticks);
+                    sliderStart.SetTooltip(timeText);
                     OnResetPeriod();
                 }
                 else if (slider == SliderEnum.End && sliderEnd != null)
@@ -1772,7 +1772,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                         sliderEnd.GetSlider().Y1 = mainGrid.ActualHeight - LineHeight * (timeLines.Children.Count - 2);
                     }
                     sliderEnd.SetLeftPosition(position, WindowEnd);
-                    sliderEnd.SetTooltip(ticks);
+                    sliderEnd.SetTooltip(timeText);
                     OnResetPeriod();
                 }
                 else if (slider == SliderEnum.Current && sliderCurrent != null)
@@ -1785,7 +1785,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                     // The current slider is positioned with -1 as its window value, while start
                     // and end pass WindowStart and WindowEnd.
                     sliderCurrent.SetLeftPosition(position, -1);
-                    sliderCurrent.SetTooltip(ticks);
+                    sliderCurrent.SetTooltip(timeText);
                 }
             }
         }

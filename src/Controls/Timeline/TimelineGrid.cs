@@ -77,8 +77,8 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             var miliSecond = UnitSize / 3600000;
             // Pixel width of one step at each candidate interval. With UnitSize 3600 (1 px per
             // second), a 10 ms step is 0.01 px and a minute is 60 px.
-            var sec10 = UnitSize / 360000;
-            var sec100 = UnitSize / 36000;
+            var lineEvery10Ms = UnitSize / 360000;
+            var lineEvery100Ms = UnitSize / 36000;
             var lineEverySecond = UnitSize / 3600;
             var lineEvery30s = UnitSize / 120;
             var lineEveryMinute = UnitSize / 60;
@@ -104,19 +104,19 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                 startDate = startDate.AddMilliseconds((startDate == StartDate) ? 0 : 1);
                 DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromMilliseconds(1), miliSecond, SecondsLineBrush);
             }
-            else if (sec10 >= MinimumUnitWidth)
+            else if (lineEvery10Ms >= MinimumUnitWidth)
             {
                 curDate = this.StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute, StartDate.Second, (StartDate.Millisecond / 10) * 10);
                 startDate = startDate.AddMilliseconds((startDate == StartDate) ? 0 : 10);
-                DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromMilliseconds(10), sec10, SecondsLineBrush);
+                DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromMilliseconds(10), lineEvery10Ms, SecondsLineBrush);
             }
-            else if (sec100 >= MinimumUnitWidth)
+            else if (lineEvery100Ms >= MinimumUnitWidth)
             {
                 curDate = this.StartDate;
                 var startDate = new DateTime(curDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute, StartDate.Second, (StartDate.Millisecond / 100) * 100);
                 startDate = startDate.AddMilliseconds((startDate == StartDate) ? 0 : 100);
-                DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromMilliseconds(100), sec100, SecondsLineBrush);
+                DrawIncrementLines(grid, startDate, (startDate - StartDate).TotalHours * UnitSize, TimeSpan.FromMilliseconds(100), lineEvery100Ms, SecondsLineBrush);
             }
             else if (lineEverySecond >= MinimumUnitWidth)
             {
@@ -352,7 +352,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                     // steps gives 3, so a label goes on every fourth line.
                     var textMargin = (int)(textWidth / unitSize) + 1;
 
-                    int textOpacity = textMargin;
+                    int linesSinceLabel = textMargin;
                     int iterator = 0;
 
                     // On a later pass, delays the first label so that labels fall every
@@ -368,7 +368,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                     {
                         // When a step is at least four times the minimum width, every line is
                         // labelled because labels cannot crowd.
-                        if ((textOpacity >= textMargin && iterator == 0) || (unitSize >= 4 * MinimumUnitWidth))
+                        if ((linesSinceLabel >= textMargin && iterator == 0) || (unitSize >= 4 * MinimumUnitWidth))
                         {
                             var label = new TextBlock();
                             if (date)                            
@@ -388,9 +388,9 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                             // lines and below the delimiter.
                             Canvas.SetLeft(label, curX - textWidth / 2);
                             Panel.SetZIndex(label, 10);
-                            textOpacity = 0;
+                            linesSinceLabel = 0;
                         }
-                        else textOpacity++;
+                        else linesSinceLabel++;
                         // The x position is rounded to whole pixels so the aliased 1 px line stays
                         // sharp.
                         DrawLine(grid, curDate, brush, majorEvery, Math.Round(curX, 0), curLine, -1, 1);
