@@ -641,20 +641,17 @@ namespace Rendario.Infra.LogViewer
 
         private DataTemplate CreateSeverityIconTemplate()
         {
-            var severityImageTemplate = TryFindResource("SeverityImageTemplate") as DataTemplate;
-            return severityImageTemplate;
+            return TryFindResource("SeverityImageTemplate") as DataTemplate;
         }
         
         private DataTemplate CreateBookmarkTemplate()
         {
-            var bookmarkTemplate = TryFindResource("BookmarkTemplate") as DataTemplate;
-            return bookmarkTemplate;
+            return TryFindResource("BookmarkTemplate") as DataTemplate;
         }
 
         private DataTemplate CreateFilterTemplate()
         {
-            var filterTemplate = TryFindResource("FilterTemplate") as DataTemplate;
-            return filterTemplate;
+            return TryFindResource("FilterTemplate") as DataTemplate;
         }
         
         private void ListViewLogMessageContextMenuOpening(object sender, ContextMenuEventArgs e)

@@ -63,8 +63,7 @@ namespace Rendario.Infra.LogViewer.Classes
         static public uint GetIDByName(string categoryName)
         {
             // Returns 0 for an unknown name, because the default KeyValuePair has a Key of 0.
-            uint id = categoryNames.FirstOrDefault(x => x.Value == categoryName).Key;
-            return id;
+            return categoryNames.FirstOrDefault(x => x.Value == categoryName).Key;
         }
         static public string FormatCategoryNameWithSuffix(string name, uint id)
         {
@@ -92,7 +91,7 @@ namespace Rendario.Infra.LogViewer.Classes
 
             foreach (var category in categories)
             {
-                this.categoryItems.Add(new CategoryItem(category.Key, category.Value, new bool?(false), this));
+                this.categoryItems.Add(new CategoryItem(category.Key, category.Value, false, this));
             }
             this.severityId = AllSeverityId;
             SetSeverityView();
@@ -114,7 +113,7 @@ namespace Rendario.Infra.LogViewer.Classes
 
             foreach (var category in categories)
             {
-                categoryItems.Add(new CategoryItem(category.Key, category.Value, new bool?(false), this));
+                categoryItems.Add(new CategoryItem(category.Key, category.Value, false, this));
             }
             this.severityId = AllSeverityId;
             SetSeverityView();
@@ -278,7 +277,7 @@ namespace Rendario.Infra.LogViewer.Classes
             {
                 foreach (var each in categoryItems)
                 {
-                    each.UpdateState(new bool?(false));
+                    each.UpdateState(false);
                 }
             }
         }

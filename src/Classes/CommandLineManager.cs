@@ -103,9 +103,7 @@ namespace Rendario.Infra.LogViewer.Classes
                 toret.UnionWith(newset);
             }
 
-            HashSet<UInt32> hashToret = new HashSet<uint>(toret.Select(o => o.Item1));
-
-            return hashToret;
+            return new HashSet<uint>(toret.Select(o => o.Item1));
         }
 
         /// <summary>

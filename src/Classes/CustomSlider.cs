@@ -75,8 +75,6 @@ namespace Rendario.Infra.LogViewer.Classes
             // gives 800 / 8 = 100 per row.
             double height = (((ScrollViewer)panel.Parent).ExtentHeight - ((Canvas)panel.Children[panel.Children.Count - 1]).Height) / (panel.Children.Count - 2);
             int position = 0;
-            Point point = Mouse.GetPosition(panel);
-            double realPosition = point.Y;
             position = (int)(Mouse.GetPosition(panel).Y / height);
             // Enter and leave fire only when the row changes. Row n maps to child n + 1 because
             // the first child is not a row.

@@ -441,7 +441,7 @@ namespace Rendario.Infra.LogViewer.Classes
 						if (0 != b[i])
 						{
 							read = start + i;
-							var res = (double)read / ((double)length * 1.0) * 100.0;
+							var res = (double)read / length * 100.0;
 							// Any usage below 1 percent is reported as 1, anything else is rounded
 							// to a whole percent.
 							return (res > 0 && res < 1 ? 1 : Math.Round(res, 0));

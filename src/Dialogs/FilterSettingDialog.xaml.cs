@@ -138,7 +138,6 @@ namespace Rendario.Infra.LogViewer.Dialogs
                 if (tmp.Count > 0)
                 {
                     sb.Append("Filter excludes originator(s): ");
-                    string itemLast = originatorsSets.Item1.Last();
                     sb.Append(string.Join(",", originatorsSets.Item1.ToArray()));
                 }
                 else

@@ -120,7 +120,7 @@ namespace LogViewer.Tests
         public void FilterDialogModelReadsEachFilesOwnMessageFilter()
         {
             var file = new LogFileReader().Open(path);
-            var filter = (SimpleLogFilter)CommandLineManager.InitStartingFilter(new[] { "-include=Net" })
+            var filter = CommandLineManager.InitStartingFilter(new[] { "-include=Net" })
                 .CreateFilter(file.GetOriginatorsUniqueValues(), file.GetProcessThreadIDs());
             Assert.Equal("", new SimpleFileFilter(file, new SimpleLogFilter()).MessageFilter.Pattern);
             Assert.Equal("Net", new SimpleFileFilter(file, filter).MessageFilter.Pattern);

@@ -1,7 +1,6 @@
 using Rendario.Infra.LogReader;
 using Rendario.Infra.LogViewer.Classes;
 using Rendario.Infra.LogViewer.Interfaces;
-using Microsoft.Windows.Themes;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -794,7 +793,7 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             // Caps the zoom so the whole timeline is at most 7,800,000 px wide. For example, a 24
             // h span allows at most 325,000 px per hour. A zero span divides to infinity, and 10
             // is then used.
-            MaxUnitSize = maxWidthLimitInPixels / ((Dates.TimelineEnd - Dates.TimelineStart).TotalHours * 1);
+            MaxUnitSize = maxWidthLimitInPixels / (Dates.TimelineEnd - Dates.TimelineStart).TotalHours;
             if (double.IsInfinity(MaxUnitSize))
             {
                 MaxUnitSize = 10;
@@ -997,8 +996,6 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             // drag also pans vertically and keeps the file list scrolled to the same offset.
             if (Cursor == Helpers.CursorGrabbed && timelines[TimeAxis].IsMouseOver)
             {
-                var position = Mouse.GetPosition(timeLines);
-                var wY = position.X;
                 // Scrolls by the mouse distance moved since the press, measured from
                 // originalPosition, so the content follows the pointer.
                 var x = originalPosition.X - Mouse.GetPosition(timeLines).X + timelineHorizontalScroll.HorizontalOffset;
@@ -1008,8 +1005,6 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
             }
             else if (Cursor == Helpers.CursorGrabbed)
             {
-                var position = Mouse.GetPosition(timeLines);
-                var wY = position.X;
                 var x = originalPosition.X - Mouse.GetPosition(timeLines).X + timelineHorizontalScroll.HorizontalOffset;
                 timelineHorizontalScroll.ScrollToHorizontalOffset(x);
                 timelineHorizontalScroll.UpdateLayout();
@@ -1839,8 +1834,6 @@ namespace Rendario.Infra.LogViewer.Controls.Timeline
                     // The handlers are then called once by hand with the final offset.
                     computeWindow = false;
                     timeLines.UpdateLayout();
-                    var oldExtent = timelineHorizontalScroll.ExtentWidth;
-                    var oldVisible = timelineHorizontalScroll.ViewportWidth;
 
                     timelineHorizontalScroll.ScrollToHorizontalOffset(timelineHorizontalScroll.ExtentWidth * ratio - timelineHorizontalScroll.ViewportWidth * relativeCursorPosition);
                     timelineHorizontalScroll.UpdateLayout();
