@@ -123,32 +123,32 @@ namespace Rendario.Infra.LogViewer
 
         private static void CreateBookmarkCmd()
         {
-            KeyGesture kgAddCmd = new KeyGesture(Key.F9, ModifierKeys.None, "F9");
+            KeyGesture kgBookmark = new KeyGesture(Key.F9, ModifierKeys.None, "F9");
             bookmarkCmd = new RoutedCommand("Bookmark", typeof(AppCommands));
-            bookmarkCmd.InputGestures.Add(kgAddCmd);
+            bookmarkCmd.InputGestures.Add(kgBookmark);
         }
 
         private static void CreateFindNextBookmarkCmd()
         {
-            KeyGesture kgAddCmd = new KeyGesture(Key.F2, ModifierKeys.None, "F2");
+            KeyGesture kgFindNextBookmark = new KeyGesture(Key.F2, ModifierKeys.None, "F2");
             findNextBookmarkCmd = new RoutedCommand("FindNextBookmark", typeof(AppCommands));
-            findNextBookmarkCmd.InputGestures.Add(kgAddCmd);
+            findNextBookmarkCmd.InputGestures.Add(kgFindNextBookmark);
         }
 
         private static void CreateFindPrevBookmarkCmd()
         {
-            KeyGesture kgAddCmd = new KeyGesture(Key.F2, ModifierKeys.Shift, "Shift+F2");
+            KeyGesture kgFindPrevBookmark = new KeyGesture(Key.F2, ModifierKeys.Shift, "Shift+F2");
             findPrevBookmarkCmd = new RoutedCommand("FindPrevBookmark", typeof(AppCommands));
-            findPrevBookmarkCmd.InputGestures.Add(kgAddCmd);
+            findPrevBookmarkCmd.InputGestures.Add(kgFindPrevBookmark);
         }
 
         private static void CreateClearBookmarksCmd()
         {
             // The command is named DeleteBookmarks and exposed as DeleteBookmarksCmd although its
             // field is clearBookmarksCmd.
-            KeyGesture kgAddCmd = new KeyGesture(Key.F10, ModifierKeys.None, "F10");
+            KeyGesture kgClearBookmarks = new KeyGesture(Key.F10, ModifierKeys.None, "F10");
             clearBookmarksCmd = new RoutedCommand("DeleteBookmarks", typeof(AppCommands));
-            clearBookmarksCmd.InputGestures.Add(kgAddCmd);
+            clearBookmarksCmd.InputGestures.Add(kgClearBookmarks);
         }
 
         private static void CreateLastRangeCmd()

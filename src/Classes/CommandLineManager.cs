@@ -274,44 +274,44 @@ namespace Rendario.Infra.LogViewer.Classes
                 toret.LoggingSeverityCategoryFilter[severity] = Severities[severity];
                 toret.InfraSeverityCategoryFilter[severity] = Severities[severity];
             }
-            var filterInput = String.Empty;
-            var logInput = String.Empty;
+            var includeInput = String.Empty;
+            var excludeInput = String.Empty;
             var isTextFilterRegEx = false;
             // Only the first include and first exclude entry are used; further entries are
             // ignored.
             if (IncludeData.Count > 0)
             {
-                filterInput = IncludeData[0];
+                includeInput = IncludeData[0];
             }
             if (ExcludeData.Count > 0)
             {
-                logInput = ExcludeData[0];
+                excludeInput = ExcludeData[0];
             }
             // A "RegEx:" prefix on either entry switches both text conditions to regular
             // expressions.
-            if (filterInput.StartsWith("RegEx:") || logInput.StartsWith("RegEx:"))
+            if (includeInput.StartsWith("RegEx:") || excludeInput.StartsWith("RegEx:"))
             {
                 isTextFilterRegEx = true;
             }
-            logInput = StripRegEx(logInput);
-            filterInput = StripRegEx(filterInput);
+            excludeInput = StripRegEx(excludeInput);
+            includeInput = StripRegEx(includeInput);
             // Exclude text alone becomes a Formatted condition, include text alone an Infra
             // condition; each is ANDed onto the existing message filter. When both are empty the
             // filter is left unchanged.
-            if (String.IsNullOrEmpty(filterInput) && !String.IsNullOrEmpty(logInput))
+            if (String.IsNullOrEmpty(includeInput) && !String.IsNullOrEmpty(excludeInput))
             {
-                var newCondition = new Rendario.Infra.LogReader.MessageTextFilter(logInput, false, isTextFilterRegEx, Rendario.Infra.LogReader.FilterType.Formatted);
+                var newCondition = new Rendario.Infra.LogReader.MessageTextFilter(excludeInput, false, isTextFilterRegEx, Rendario.Infra.LogReader.FilterType.Formatted);
                 toret.ApplicationMsgFilter = new Rendario.Infra.LogReader.BinaryExpression(toret.ApplicationMsgFilter, Rendario.Infra.LogReader.BinaryOperator.And, newCondition, Rendario.Infra.LogReader.FilterType.Infra);
             }
-            else if (!String.IsNullOrEmpty(filterInput) && String.IsNullOrEmpty(logInput))
+            else if (!String.IsNullOrEmpty(includeInput) && String.IsNullOrEmpty(excludeInput))
             {
-                var newCondition = new Rendario.Infra.LogReader.MessageTextFilter(filterInput, false, isTextFilterRegEx, Rendario.Infra.LogReader.FilterType.Infra);
+                var newCondition = new Rendario.Infra.LogReader.MessageTextFilter(includeInput, false, isTextFilterRegEx, Rendario.Infra.LogReader.FilterType.Infra);
                 toret.ApplicationMsgFilter = new Rendario.Infra.LogReader.BinaryExpression(toret.ApplicationMsgFilter, Rendario.Infra.LogReader.BinaryOperator.And, newCondition, Rendario.Infra.LogReader.FilterType.Infra);
             }
-            else if (!String.IsNullOrEmpty(filterInput) && !String.IsNullOrEmpty(logInput))
+            else if (!String.IsNullOrEmpty(includeInput) && !String.IsNullOrEmpty(excludeInput))
             {
-                var newCondition = new Rendario.Infra.LogReader.MessageTextFilter(logInput, false, isTextFilterRegEx, Rendario.Infra.LogReader.FilterType.Formatted);
-                var includeCondition = new Rendario.Infra.LogReader.MessageTextFilter(filterInput, false, isTextFilterRegEx, Rendario.Infra.LogReader.FilterType.Infra);
+                var newCondition = new Rendario.Infra.LogReader.MessageTextFilter(excludeInput, false, isTextFilterRegEx, Rendario.Infra.LogReader.FilterType.Formatted);
+                var includeCondition = new Rendario.Infra.LogReader.MessageTextFilter(includeInput, false, isTextFilterRegEx, Rendario.Infra.LogReader.FilterType.Infra);
                 toret.ApplicationMsgFilter = new Rendario.Infra.LogReader.BinaryExpression(toret.ApplicationMsgFilter, Rendario.Infra.LogReader.BinaryOperator.And, new Rendario.Infra.LogReader.BinaryExpression(includeCondition, Rendario.Infra.LogReader.BinaryOperator.And, newCondition, Rendario.Infra.LogReader.FilterType.Infra), Rendario.Infra.LogReader.FilterType.Infra);
             }
             return toret;
