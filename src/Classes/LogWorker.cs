@@ -145,10 +145,14 @@ namespace Rendario.Infra.LogViewer.Classes {
                                 fileRefreshRequired = false;
 
                                 suspendRefreshEvent.Reset();
-                                // The worker blocks until ResumeRefresh or Stop sets
-                                // forceRefreshEvent, then does a single full refresh.
-                                forceRefreshEvent.WaitOne();
+                                // A resume left over from an earlier suspend is dropped. While a
+                                // resume is still owed, the worker blocks until ResumeRefresh or
+                                // Stop, then does a single full refresh; a resume that has
+                                // already come is not waited for again.
                                 forceRefreshEvent.Reset();
+                                if (Suspended) {
+                                    WaitHandle.WaitAny(new[] { forceRefreshEvent, exitEvent });
+                                }
                                 uiUpdater.RunRefresh(true, forceScroll, fileRefresh);
                             }
                             break;

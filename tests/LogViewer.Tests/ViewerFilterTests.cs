@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Rendario.Infra.LogReader;
 using Rendario.Infra.LogViewer;
 using Rendario.Infra.LogViewer.Classes;
@@ -188,6 +189,36 @@ namespace LogViewer.Tests
                 manager.FilterSpec[file] = new LogFilter { ApplicationMsgFilter = new MessageTextFilter("net") };
                 vm.SetTimefilter(At("10:00:00"), At("10:00:02"));
                 Assert.Equal(new[] { "Net down" }, TestLogs.View(manager.LogFileReader));
+            }
+            finally
+            {
+                vm.StopUpdaterThread();
+            }
+            Assert.Empty(ui.Errors);
+        }
+
+        [Fact]
+        public void RefreshReadsNewLinesAfterATimeSliderDrag()
+        {
+            var ui = new Ui();
+            var vm = new MainWindowViewModel(null, null, null, new string[0], new LogViewerSettings());
+            var manager = vm.LogManager;
+            var reader = manager.LogFileReader;
+            manager.RunUpdaterThread(new UiUpdater(ui, manager, ui));
+            try
+            {
+                manager.LogFileList.Add(new VirtualLogFile(reader.Open(path)));
+                // The slider's mouse down suspends, a drag sets the time filter, mouse up resumes.
+                vm.SuspendRefresh(true);
+                Thread.Sleep(200);
+                vm.SetTimefilter(DateTime.Parse("2026-01-01 10:00:01"), DateTime.Parse("2026-01-01 10:00:09"));
+                vm.ResumeRefresh();
+                Assert.True(SpinWait.SpinUntil(() => reader.NumOfMessages == 3, 5000));
+
+                // F5 rereads the file.
+                TestLogs.Append(path, TestLogs.Line("10:00:04", "Net check"));
+                manager.SetAutoRefresh(false);
+                Assert.True(SpinWait.SpinUntil(() => reader.NumOfMessages == 4, 5000));
             }
             finally
             {
